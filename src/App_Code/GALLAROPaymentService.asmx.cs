@@ -115,9 +115,7 @@ namespace MelraBex.App_Code
                         cmd.Parameters.Add(new MySqlParameter("@cafno", cafno));
                         cmd.Parameters.Add(new MySqlParameter("@sendto", sendto));
                         cmd.Parameters.Add(new MySqlParameter("@status", status));
-                        // The parameter name ends with a space. Any change to it has to match the
-                        // name the procedure expects.
-                        cmd.Parameters.Add(new MySqlParameter("@frm ", "payment"));
+                        cmd.Parameters.Add(new MySqlParameter("@frm", "payment"));
                         cmd.ExecuteNonQuery();
                     }
                 }

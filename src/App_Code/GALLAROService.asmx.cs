@@ -162,7 +162,7 @@ namespace MelraBex.App_Code
                         cmd.Parameters.Add(new MySqlParameter("@cafno", cafno));
                         cmd.Parameters.Add(new MySqlParameter("@sendto", sendto));
                         cmd.Parameters.Add(new MySqlParameter("@status", status));
-                        cmd.Parameters.Add(new MySqlParameter("@frm ", "application"));
+                        cmd.Parameters.Add(new MySqlParameter("@frm", "application"));
                         cmd.ExecuteNonQuery();
                     }
                 }
