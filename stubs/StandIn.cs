@@ -30,7 +30,7 @@ namespace StandIn
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static HttpListener Start(string prefix)
+        public static void Start(string prefix)
         {
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
@@ -45,7 +45,6 @@ namespace StandIn
                     ThreadPool.QueueUserWorkItem(_ => Answer(context));
                 }
             }) { IsBackground = true }.Start();
-            return listener;
         }
 
         static void Answer(HttpListenerContext context)
