@@ -25,6 +25,7 @@ namespace MelraBex.Tests
             await new AsyncPassData().PassDataObj(Portal.Take(cafid));
             var row = Portal.Rows("SELECT cafno, sendto, status FROM WSLog WHERE transid = @p0 AND frm = 'payment'", "PAY-" + cafid).Single();
             Assert.Equal(new object[] { "Payment of 250 posted for application APP9", "0", "" }, row);
+            Assert.Contains("<TurnKey>Y</TurnKey>", StandIn.Server.Received.Single(r => r.Item2.Contains("PAY-" + cafid)).Item2);
         }
 
         [Fact]

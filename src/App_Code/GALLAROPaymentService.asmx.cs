@@ -54,9 +54,8 @@ namespace MelraBex.App_Code
 
                 string TransactionId = xmlDocument.SelectSingleNode("//*[contains(name(),'TransactionId')]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'TransactionId')]").InnerText.Trim() : string.Empty;
                 string PaymentType = xmlDocument.SelectSingleNode("//*[contains(name(),'PaymentType')]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'PaymentType')]").InnerText.Trim() : string.Empty;
-                string TurnKey = xmlDocument.SelectSingleNode("//*[contains(name(),'TurnKey')]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'TurnKey')]").InnerText.Trim() : string.Empty;
-                // The element name "NonTurnKey" also contains "TurnKey", so the TurnKey lookup
-                // above can pick up this element if it comes first in the document.
+                // "NonTurnKey" also contains "TurnKey", so the TurnKey lookup leaves it out.
+                string TurnKey = xmlDocument.SelectSingleNode("//*[contains(name(),'TurnKey') and not(contains(name(),'NonTurnKey'))]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'TurnKey') and not(contains(name(),'NonTurnKey'))]").InnerText.Trim() : string.Empty;
                 string NonTurnKey = xmlDocument.SelectSingleNode("//*[contains(name(),'NonTurnKey')]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'NonTurnKey')]").InnerText.Trim() : string.Empty;
                 string SDPayMode = xmlDocument.SelectSingleNode("//*[contains(name(),'SDPayMode')]") != null ? xmlDocument.SelectSingleNode("//*[contains(name(),'SDPayMode')]").InnerText.Trim() : string.Empty;
 
