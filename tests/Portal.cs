@@ -30,7 +30,7 @@ namespace MelraBex.Tests
                 "test_callletter(IN precid VARCHAR(100), OUT jsondata_list LONGTEXT) BEGIN SET jsondata_list = JSON_OBJECT('recid', precid); SELECT jsondata_list; END",
                 "test_transrec(IN ptransid VARCHAR(100), IN precid VARCHAR(100), OUT jsondata_list LONGTEXT) BEGIN SET jsondata_list = JSON_OBJECT('transid', ptransid, 'recid', precid); SELECT jsondata_list; END",
                 "test_generic(IN ptransid VARCHAR(100), IN cafno VARCHAR(100)) SELECT JSON_OBJECT('transid', ptransid, 'cafno', cafno)",
-                "test_application(IN cafno VARCHAR(100)) SELECT CONCAT('<Request><userName>portal</userName><CAFNum>', cafno, '</CAFNum><ContractualLoad>7.5</ContractualLoad></Request>')",
+                "test_application(IN cafno VARCHAR(100)) SELECT CONCAT('<Request><userName>portal</userName><CAFNum>', cafno, '</CAFNum><ContractualLoad/></Request>')",
                 "test_payment(IN cafno VARCHAR(100)) SELECT CONCAT('<Request><UserName>portal</UserName><ApplicationNum>APP9</ApplicationNum><Amount>250</Amount><TransactionId>PAY-', cafno, '</TransactionId><NonTurnKey>N</NonTurnKey><TurnKey>Y</TurnKey></Request>')",
             })
             {

@@ -26,9 +26,8 @@ namespace MelraBex.App_Code
         public string headers { get; set; }
         public string message { get; set; }
         /// <summary>
-        /// Returns "Invalid Request." for XML that does not parse. Every later failure, including a
-        /// parse error on ContractualLoad, is caught and returned as the exception message instead
-        /// of being thrown.
+        /// Returns "Invalid Request." for XML that does not parse. Every later failure is caught and
+        /// returned as the exception message instead of being thrown.
         /// </summary>
         string ISoap.Execute()
         {
@@ -56,10 +55,9 @@ namespace MelraBex.App_Code
                 // unrelated element that comes earlier in the document can supply this value.
                 string CCC = doc.SelectSingleNode("//*[contains(name(),'CCC')]") != null ? doc.SelectSingleNode("//*[contains(name(),'CCC')]").InnerText.Trim() : string.Empty;
                 string typeOfIndustry = doc.SelectSingleNode("//*[contains(name(),'typeOfIndustry')]") != null ? doc.SelectSingleNode("//*[contains(name(),'typeOfIndustry')]").InnerText.Trim() : string.Empty;
-                // This is parsed as a double with the current culture's number format. Non-numeric
-                // text throws and ends the request. The parsed value is not passed to the service;
-                // the call below uses FirstContractualLoad instead.
-                var ContractualLoad = doc.SelectSingleNode("//*[contains(name(),'ContractualLoad')]") != null ? double.Parse(doc.SelectSingleNode("//*[contains(name(),'ContractualLoad')]").InnerText.Trim()) : (double?)null;
+                // This value is not passed to the service; the call below uses FirstContractualLoad
+                // instead.
+                string ContractualLoad = doc.SelectSingleNode("//*[contains(name(),'ContractualLoad')]") != null ? doc.SelectSingleNode("//*[contains(name(),'ContractualLoad')]").InnerText.Trim() : string.Empty;
                 string FirstName = doc.SelectSingleNode("//*[contains(name(),'FirstName')]") != null ? doc.SelectSingleNode("//*[contains(name(),'FirstName')]").InnerText.Trim() : string.Empty;
                 string LastName = doc.SelectSingleNode("//*[contains(name(),'LastName')]") != null ? doc.SelectSingleNode("//*[contains(name(),'LastName')]").InnerText.Trim() : string.Empty;
                 string ConsumerType = doc.SelectSingleNode("//*[contains(name(),'ConsumerType')]") != null ? doc.SelectSingleNode("//*[contains(name(),'ConsumerType')]").InnerText.Trim() : string.Empty;
