@@ -139,16 +139,15 @@ namespace MelraBex
                     var myReq = (HttpWebRequest)WebRequest.Create(siteUrl);
                     myReq.Method = "POST";
                     myReq.ContentType = "application/json";
-                    // Encoding.ASCII writes exactly one byte per char, with non-ASCII chars
-                    // becoming '?', so the byte count equals DATA.Length. A multi-byte encoding
-                    // would need the encoded byte length here instead.
-                    myReq.ContentLength = DATA.Length;
+                    // UTF-8 without a byte order mark, so the length is that of the encoded bytes.
+                    var utf8 = new System.Text.UTF8Encoding(false);
+                    myReq.ContentLength = utf8.GetByteCount(DATA);
                     // -1 is Timeout.Infinite, so a stalled endpoint holds this call indefinitely.
                     myReq.Timeout = -1;
                     myReq.KeepAlive = true;
 
                     using (var stream = myReq.GetRequestStream())
-                    using (var sw = new StreamWriter(stream, System.Text.Encoding.ASCII))
+                    using (var sw = new StreamWriter(stream, utf8))
                     {
                         sw.Write(DATA);
                     }

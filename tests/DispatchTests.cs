@@ -12,7 +12,7 @@ namespace MelraBex.Tests
         {
             string cafid = Portal.Queue("eDistrict", "test_json");
             await new AsyncPassData().PassDataObj(Portal.Take(cafid));
-            Assert.Equal(new[] { "{\"cafno\": \"" + cafid + "\"}" }, Portal.Posted(cafid));
+            Assert.Equal(new[] { "{\"cafno\": \"" + cafid + "\", \"unit\": \"W\u00f6rks\"}" }, Portal.Posted(cafid));
         }
 
         [Theory]

@@ -23,7 +23,7 @@ namespace MelraBex.Tests
             StandIn.Server.Start("http://127.0.0.1:8090/");
             foreach (string procedure in new[]
             {
-                "test_json(IN cafno VARCHAR(100)) SELECT JSON_OBJECT('cafno', cafno)",
+                "test_json(IN cafno VARCHAR(100)) SELECT JSON_OBJECT('cafno', cafno, 'unit', 'W\u00f6rks')",
                 "test_null(IN cafno VARCHAR(100)) SELECT NULL",
                 "test_text(IN cafno VARCHAR(100)) SELECT CONCAT('not json ', cafno)",
                 "test_boiler(IN ptransid VARCHAR(100), IN pcafid VARCHAR(100), IN precordid VARCHAR(100), OUT jsondata_list LONGTEXT) BEGIN SET jsondata_list = JSON_OBJECT('transid', ptransid, 'cafid', pcafid, 'recid', precordid); SELECT jsondata_list; END",
