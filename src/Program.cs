@@ -261,7 +261,11 @@ namespace MelraBex
                     long Length = fileinfo.Length;
                     // The int cast limits one read to int.MaxValue bytes. Base64 grows the data by
                     // 4/3: a 3,000-byte file becomes 4,000 chars.
-                    string str = Convert.ToBase64String(new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read)).ReadBytes((int)Length));
+                    string str;
+                    using (BinaryReader reader = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read)))
+                    {
+                        str = Convert.ToBase64String(reader.ReadBytes((int)Length));
+                    }
                     using (MySqlConnection conn = new MySqlConnection(connectionString))
                     {
                         try

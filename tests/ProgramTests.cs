@@ -58,6 +58,7 @@ namespace MelraBex.Tests
             File.WriteAllBytes(Path.Combine(folder, "photo.png"), new byte[] { 250, 251 });
 
             Assert.True(Program.attachFiles(record));
+            File.Open(Path.Combine(folder, "scan.pdf"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             var rows = Portal.Rows("SELECT transid, file_name, file_type, file_size, file_value, attached_filename FROM attachments WHERE caf_id = @p0 ORDER BY id", cafid);
             Assert.Equal(new[] { "TR-" + cafid, "Scan.pdf", "application/pdf", "4", "AQIDBA==", "scan.pdf" }, rows[0].Select(Convert.ToString));
