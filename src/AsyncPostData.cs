@@ -100,10 +100,8 @@ namespace MelraBex
                 if (!string.IsNullOrEmpty(result))
                 {
                     // Only these method names go over REST. The first two are compared ignoring
-                    // case, the rest with exact case. serviceMethodName must not be null here:
-                    // ToLower would throw, and since this is outside the try, the exception
-                    // escapes the method.
-                    if (((serviceMethodName.ToLower() == "edistrict")) || (serviceMethodName.ToLower() == "cisfactory") || (serviceMethodName == "LCContractRegistrationAttachment") || (serviceMethodName == "LCISMWRegistrationAttachment") || (serviceMethodName == "LCISMWRegistrationPayment") || (serviceMethodName == "LCContractRegistrationPayment") || (serviceMethodName == "NewBoilerRegistrationPayment"))
+                    // case, the rest with exact case. A null name matches none of them.
+                    if (((serviceMethodName?.ToLower() == "edistrict")) || (serviceMethodName?.ToLower() == "cisfactory") || (serviceMethodName == "LCContractRegistrationAttachment") || (serviceMethodName == "LCISMWRegistrationAttachment") || (serviceMethodName == "LCISMWRegistrationPayment") || (serviceMethodName == "LCContractRegistrationPayment") || (serviceMethodName == "NewBoilerRegistrationPayment"))
                     {
                         res = RestDataURL(result, URL).Result;
                         return;

@@ -33,12 +33,12 @@ namespace MelraBex
                         data =>
                         {
                             // A record goes on if its method is listed here, or if it has both
-                            // attachment name fields. serviceMethod must be non-null: getData
-                            // leaves it null for an empty column, and ToLower then throws.
-                            if (data.serviceMethod.ToLower() == "gallaropaymentservice" || data.serviceMethod.ToLower() == "cisfactory"
-                                || data.serviceMethod.ToLower() == "newboilerregistrationpayment" || data.serviceMethod == "LCISMWRegistrationAttachment" || data.serviceMethod == "LCISMWRegistrationPayment" || data.serviceMethod.ToLower() == "gallaroservice"
+                            // attachment name fields. getData leaves serviceMethod null for an
+                            // empty column, and a null method matches none of the names.
+                            if (data.serviceMethod?.ToLower() == "gallaropaymentservice" || data.serviceMethod?.ToLower() == "cisfactory"
+                                || data.serviceMethod?.ToLower() == "newboilerregistrationpayment" || data.serviceMethod == "LCISMWRegistrationAttachment" || data.serviceMethod == "LCISMWRegistrationPayment" || data.serviceMethod?.ToLower() == "gallaroservice"
                             || data.serviceMethod == "LCISMWRegistration" || data.serviceMethod == "LCContractRegistration" || data.serviceMethod == "LCContractRegistrationPayment" || data.serviceMethod == "UpdatePaymentStatusWebService"
-                            || data.serviceMethod == "SignedCertificateWebService" || data.serviceMethod.ToLower() == "landlrpayment" || (!string.IsNullOrEmpty(data.attachedFileNames) && (!string.IsNullOrEmpty(data.wsFileName))))
+                            || data.serviceMethod == "SignedCertificateWebService" || data.serviceMethod?.ToLower() == "landlrpayment" || (!string.IsNullOrEmpty(data.attachedFileNames) && (!string.IsNullOrEmpty(data.wsFileName))))
                             {
                                 // These three methods are posted without attachFiles. Every other
                                 // record is posted only when attachFiles returns true. attachFiles

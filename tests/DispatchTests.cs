@@ -38,6 +38,7 @@ namespace MelraBex.Tests
             Assert.Equal("The remote server returned an error: (400) Bad Request.", await post("eDistrict", "test_text"));
             // Neither a REST nor a SOAP method: SoapHelper refuses it and nothing answers.
             Assert.Equal("The Post data did not return response", await post("UpdatePaymentStatusWebService", "test_json"));
+            Assert.Equal("The Post data did not return response", await post(null, "test_json"));
         }
     }
 }

@@ -13,6 +13,7 @@ namespace MelraBex.Tests
         public void A_pass_of_the_started_program_finds_the_queued_record_and_refuses_one_it_cannot_post()
         {
             string cafid = Portal.Queue("UnlistedMethod", "test_json");
+            string noMethod = Portal.Queue(null, "test_json");
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelraBex.exe");
             var output = new StringBuilder();
             using (var program = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
@@ -30,6 +31,7 @@ namespace MelraBex.Tests
             }
             Assert.Contains("Data Present", output.ToString());
             Assert.Contains("Data cannot be posted for caf ID " + cafid + " because there are no attachments", output.ToString());
+            Assert.Contains("Data cannot be posted for caf ID " + noMethod + " because there are no attachments", output.ToString());
         }
 
         [Fact]
