@@ -22,7 +22,6 @@ namespace MelraBex
             while (true)
             {
                 DateTime mainStartTime = DateTime.Now;
-                List<PushDataClass> resultData = new List<PushDataClass>();
 
                 try
                 {
@@ -194,7 +193,6 @@ namespace MelraBex
                 String connectionString = ConfigurationManager.AppSettings["connectionString"];
                 String filePath = ConfigurationManager.AppSettings["filePath"];
                 string res = string.Empty;
-                string fileType = string.Empty;
                 Console.ForegroundColor = ConsoleColor.Green;
                 Console.WriteLine(" \n Total Attachments for Caf Id : " + data.cafid + " is " + attachedFileNames.Length);
                 Console.ResetColor();

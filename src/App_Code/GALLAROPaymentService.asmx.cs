@@ -101,7 +101,6 @@ namespace MelraBex.App_Code
         /// </summary>
         internal void GALLAROLog(string transid, string cafno, string sendto, string status)
         {
-            string msg = string.Empty;
             using (MySqlConnection con = new MySqlConnection(ConfigurationManager.AppSettings["connectionString"]))
             {
                 try
