@@ -65,9 +65,7 @@ namespace MelraBex
                 }
                 Console.ForegroundColor = ConsoleColor.Yellow;
                 TimeSpan mainDiff = DateTime.Now - mainStartTime;
-                // The Parse round trip gives the same value as mainDiff.TotalSeconds. For example,
-                // a 12.5 s pass prints 12.5.
-                Console.WriteLine("Total execution time = {0} seconds\n", TimeSpan.Parse(mainDiff.ToString()).TotalSeconds);
+                Console.WriteLine("Total execution time = {0} seconds\n", mainDiff.TotalSeconds);
                 Console.ResetColor();
                 GC.Collect();
                 // The delay starts after processing ends, so passes start processing time plus 30
