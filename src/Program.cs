@@ -253,14 +253,12 @@ namespace MelraBex
                     // A missing file throws FileNotFoundException. The outer catch logs it and
                     // returns false.
                     long FileSize = new FileInfo(path).Length;
-                    FileInfo fileinfo = new FileInfo(path);
-                    long Length = fileinfo.Length;
                     // The int cast limits one read to int.MaxValue bytes. Base64 grows the data by
                     // 4/3: a 3,000-byte file becomes 4,000 chars.
                     string str;
                     using (BinaryReader reader = new BinaryReader(new FileStream(path, FileMode.Open, FileAccess.Read)))
                     {
-                        str = Convert.ToBase64String(reader.ReadBytes((int)Length));
+                        str = Convert.ToBase64String(reader.ReadBytes((int)FileSize));
                     }
                     using (MySqlConnection conn = new MySqlConnection(connectionString))
                     {
