@@ -8,6 +8,7 @@ using System.Web;
 using System.Collections;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace MelraBex
@@ -140,8 +141,8 @@ namespace MelraBex
                     // UTF-8 without a byte order mark, so the length is that of the encoded bytes.
                     var utf8 = new System.Text.UTF8Encoding(false);
                     myReq.ContentLength = utf8.GetByteCount(DATA);
-                    // -1 is Timeout.Infinite, so a stalled endpoint holds this call indefinitely.
-                    myReq.Timeout = -1;
+                    // A stalled endpoint holds this call indefinitely.
+                    myReq.Timeout = Timeout.Infinite;
                     myReq.KeepAlive = true;
 
                     using (var stream = myReq.GetRequestStream())
@@ -149,7 +150,7 @@ namespace MelraBex
                     {
                         sw.Write(DATA);
                     }
-                    myReq.Timeout = -1;
+                    myReq.Timeout = Timeout.Infinite;
                     myReq.KeepAlive = true;
                     // ServicePoint is shared by all requests to the same host, so this setting
                     // affects them too.
