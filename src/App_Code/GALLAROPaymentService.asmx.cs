@@ -82,7 +82,7 @@ namespace MelraBex.App_Code
                 // Sendto is always logged as "0" and status as empty for payment postings. The
                 // "payment" marker passed inside GALLAROLog separates these rows from application
                 // rows.
-                GALLAROLog(anc[0].ToString(), anc[1].ToString(), "0", "");
+                GALLAROLog(anc[0], anc[1], "0", "");
                 this.message = "Web Service Result : " + Result[1];
             }
             catch (Exception ex)
