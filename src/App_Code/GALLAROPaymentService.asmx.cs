@@ -77,12 +77,12 @@ namespace MelraBex.App_Code
                 object[] Result = _paymentService.PaymentPosting(UserName, Password, ApplicationNum, Amount, PaymentDate, TransactionId, PaymentType, TurnKey, NonTurnKey, SDPayMode, FundTransferDate, UTRNum, SCN_Type, ContractualLoad);
 
 
-                string[] anc = Array.ConvertAll(Result, x => x.ToString());
+                string[] reply = Array.ConvertAll(Result, x => x.ToString());
 
                 // Sendto is always logged as "0" and status as empty for payment postings. The
                 // "payment" marker passed inside GALLAROLog separates these rows from application
                 // rows.
-                GALLAROLog(anc[0], anc[1], "0", "");
+                GALLAROLog(reply[0], reply[1], "0", "");
                 this.message = "Web Service Result : " + Result[1];
             }
             catch (Exception ex)

@@ -42,7 +42,7 @@ namespace MelraBex.App_Code
             }
             try
             {
-                var _gallaroResult = new gallaroServices.OswicsApplicationNumWs();
+                var _applicationService = new gallaroServices.OswicsApplicationNumWs();
                 // Lookups match any element whose name contains the key, and the first one in
                 // document order wins. The match is case-sensitive, so "userName" here does not
                 // find an element named "UserName".
@@ -104,11 +104,11 @@ namespace MelraBex.App_Code
                 // Arguments are passed by position, and the order differs from the order the
                 // fields are read above. Check each position against the service signature when
                 // changing this call. FirstContractualLoad takes the slot after typeOfIndustry.
-                var Result = _gallaroResult.generateOswicsApplication(userName, oswicsPassword, CAFNum, oswicsMailId, RegionDistrict, CCC, typeOfIndustry, FirstContractualLoad, FirstName, LastName, ConsumerType, location, PanNumber, SupplyVolt, ownership, MailingAddrHouseNo, StreetNo, Addr1, Addr2, PinCode, MobNum, consumerCategory, MeterCostDeposited, NumOfInstall, MeterPhase, TurnNonTurnKey, attachment, SecondContracualLoad, ThirdContractualLoad, FourthContractualLoad, FifthContractualLoad, ServiceLocationPincode, landAttachment, PhotoAttachment);
+                var Result = _applicationService.generateOswicsApplication(userName, oswicsPassword, CAFNum, oswicsMailId, RegionDistrict, CCC, typeOfIndustry, FirstContractualLoad, FirstName, LastName, ConsumerType, location, PanNumber, SupplyVolt, ownership, MailingAddrHouseNo, StreetNo, Addr1, Addr2, PinCode, MobNum, consumerCategory, MeterCostDeposited, NumOfInstall, MeterPhase, TurnNonTurnKey, attachment, SecondContracualLoad, ThirdContractualLoad, FourthContractualLoad, FifthContractualLoad, ServiceLocationPincode, landAttachment, PhotoAttachment);
 
                 // A null element in the reply would throw here, because ToString is called on each
                 // item.
-                string[] anc = Array.ConvertAll(Result, x => x.ToString());
+                string[] reply = Array.ConvertAll(Result, x => x.ToString());
 
                 string transid = string.Empty;
                 string cafno = string.Empty;
@@ -117,10 +117,10 @@ namespace MelraBex.App_Code
 
                 // Every index is bounds-checked, so a short reply logs empty strings instead of
                 // failing. For example, a two-item reply gives empty sendto and status.
-                transid = anc.Length > 0 ? anc[0] : "";
-                cafno = anc.Length > 1 ? anc[1] : "";
-                sendto = anc.Length > 2 ? anc[2] : "";
-                status = anc.Length > 3 ? anc[3] : "";
+                transid = reply.Length > 0 ? reply[0] : "";
+                cafno = reply.Length > 1 ? reply[1] : "";
+                sendto = reply.Length > 2 ? reply[2] : "";
+                status = reply.Length > 3 ? reply[3] : "";
 
 
                 GALLAROLog(transid, cafno, sendto, status);
