@@ -214,8 +214,8 @@ namespace MelraBex
                     // For example, filePath "X\" with cafid "C1" and "a.pdf" gives "X\C1\a.pdf".
                     if (data.serviceMethod == "BoilerCallLetter")
                     {
-                        string fpfbc = ConfigurationManager.AppSettings["filepathboilercallletter"].ToString();
-                        path = fpfbc + data.transid + "\\" + data.recid + "\\axp_gridattach_2\\" + attachedFileNames[i];
+                        string boilerCallLetterFolder = ConfigurationManager.AppSettings["filepathboilercallletter"].ToString();
+                        path = boilerCallLetterFolder + data.transid + "\\" + data.recid + "\\axp_gridattach_2\\" + attachedFileNames[i];
                     }
                     else if (data.serviceMethod == "GenericNonCafAttachment")
                     {
