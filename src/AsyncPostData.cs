@@ -34,7 +34,7 @@ namespace MelraBex
         public AsyncPostData() { }
 
         /// <summary>
-        /// uploadfiles takes hasFiles, which attachFiles resets to a new list for every record.
+        /// uploadfiles takes attachedFiles, which attachFiles resets to a new list for every record.
         /// </summary>
         public AsyncPostData(PushDataClass pdc)
         {
@@ -44,7 +44,7 @@ namespace MelraBex
             serviceMethodName = pdc.serviceMethod;
             transId = pdc.transid;
             headers = pdc.headers;
-            uploadfiles = pdc.hasFiles;
+            uploadfiles = pdc.attachedFiles;
             recid = pdc.recid;
         }
 

@@ -174,7 +174,7 @@ namespace MelraBex
         /// </summary>
         public static bool attachFiles(PushDataClass data)
         {
-            data.hasFiles = new ArrayList();
+            data.attachedFiles = new ArrayList();
             try
             {
                 if (string.IsNullOrEmpty(data.attachedFileNames))

@@ -20,7 +20,7 @@ namespace MelraBex
 
         public string headers { get; set; }
 
-        public ArrayList hasFiles { get; set; }
+        public ArrayList attachedFiles { get; set; }
 
         public string recid { get; set; }
         public string filePath { get; set; }

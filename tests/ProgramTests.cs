@@ -85,7 +85,7 @@ namespace MelraBex.Tests
         {
             PushDataClass record = Portal.Take(Portal.Queue("CISFactory", "test_json"));
             Assert.True(Program.attachFiles(record));
-            Assert.Empty(record.hasFiles);
+            Assert.Empty(record.attachedFiles);
         }
     }
 }
