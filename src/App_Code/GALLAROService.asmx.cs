@@ -75,9 +75,9 @@ namespace MelraBex.App_Code
                 string MeterCostDeposited = doc.SelectSingleNode("//*[contains(name(),'MeterCostDeposited')]") != null ? doc.SelectSingleNode("//*[contains(name(),'MeterCostDeposited')]").InnerText.Trim() : string.Empty;
                 string NumOfInstall = doc.SelectSingleNode("//*[contains(name(),'NumOfInstall')]") != null ? doc.SelectSingleNode("//*[contains(name(),'NumOfInstall')]").InnerText.Trim() : string.Empty;
                 string MeterPhase = doc.SelectSingleNode("//*[contains(name(),'MeterPhase')]") != null ? doc.SelectSingleNode("//*[contains(name(),'MeterPhase')]").InnerText.Trim() : string.Empty;
-                // "TurnKeyNonTurnKey" also contains "TurnNonTurnKey" as a substring in neither
-                // direction, but both contain "NonTurnKey". Keep the keys distinct when adding
-                // fields, because lookups match substrings.
+                // Neither "TurnNonTurnKey" nor "TurnKeyNonTurnKey" contains the other, but both
+                // contain "NonTurnKey". Keep the keys distinct when adding fields, because lookups
+                // match substrings.
                 string TurnNonTurnKey = doc.SelectSingleNode("//*[contains(name(),'TurnNonTurnKey')]") != null ? doc.SelectSingleNode("//*[contains(name(),'TurnNonTurnKey')]").InnerText.Trim() : string.Empty;
                 // The key "attachment" is lowercase, so it does not match "landAttachment" or
                 // "PhotoAttachment", whose 'A' is capital. It still matches any element named with
